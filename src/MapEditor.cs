@@ -15,6 +15,9 @@ public class MapEditor : MonoBehaviour {
 
     public float YOffset = 400f;
 
+    // The community map server; the start program can point it elsewhere.
+    public static string ServerAddress = "203.0.113.10";
+
     public static bool LoadMap = false;
 
     public GameObject cMaps, selectedMap, Menu;
@@ -193,7 +196,7 @@ public class MapEditor : MonoBehaviour {
     }
 
     public IEnumerator LoadMapsFromServer() {
-        TcpClient client = new TcpClient("203.0.113.10", 8456);
+        TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_List_New";
@@ -339,7 +342,7 @@ public class MapEditor : MonoBehaviour {
             return;
         }
 
-        TcpClient client = new TcpClient("203.0.113.10", 8456);
+        TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_Download";
@@ -390,7 +393,7 @@ public class MapEditor : MonoBehaviour {
 
         VotedBefore = true;
 
-        TcpClient client = new TcpClient("203.0.113.10", 8456);
+        TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_List_Vote";

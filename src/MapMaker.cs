@@ -136,7 +136,7 @@ public class MapMaker : MonoBehaviour
         ShareImage = Thumbnail.sprite.texture;
         byte[] thumbData = Thumbnail.sprite.texture.EncodeToJPG();
 
-        TcpClient client = new TcpClient("203.0.113.10", 8456);
+        TcpClient client = new TcpClient(MapEditor.ServerAddress, 8456);
         NetworkStream stream = client.GetStream ();
 
         string requestType = "Map_Upload";
