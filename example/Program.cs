@@ -31,6 +31,7 @@ namespace StuntRacing
 		{
 			if (args.Length % 2 != 0) { Console.Error.WriteLine(Usage); return 2; }
 			Boot(args);
+			Engine.Step();
 			BlockingCollection<string> lines = new BlockingCollection<string>();
 			Thread reader = new Thread(() =>
 			{

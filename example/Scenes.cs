@@ -43,7 +43,7 @@ namespace StuntRacing
 			follow.OffsetZ = 10;
 			new GameObject("Directional Light").AddComponent<Light>();
 
-			Wire(main);
+			Wire(main, "mIp:NameField");
 			main.audioSource = camera.GetComponent<AudioSource>();
 			main.Beep = new AudioClip();
 			main.Button = new AudioClip();
@@ -238,6 +238,7 @@ namespace StuntRacing
 			car.cSlip = AnimationCurve.Linear(0, 0, 1, 1);
 			car.SuspensionForce = 30;
 			car.Torque = 1;
+			car.Acceleration = 3;
 			car.MaxAcceleration = 8;
 			car.SlipMax = 0.2f;
 			car.SkidFxMin = 0.5f;
@@ -309,7 +310,7 @@ namespace StuntRacing
 			GameObject go = Prefab(name, typeof(CheckPoint));
 			go.layer = CheckPointLayer;
 			go.GetComponent<CheckPoint>().isFinish = finish;
-			Box(go, new Vector3(6, 3, 1), true);
+			Box(go, new Vector3(12, 3, 1), true);
 			return go;
 		}
 
