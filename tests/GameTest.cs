@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Reflection.Emit;
 using StuntRacing;
 using UnityEngine;
 
@@ -22,7 +23,13 @@ public abstract class GameTest : IDisposable
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-			type.TypeInitializer?.Invoke(null, null);
+			if (type.TypeInitializer == null) continue;
+			// ConstructorInfo.Invoke does not run a static constructor again; a call from emitted code does.
+			DynamicMethod init = new DynamicMethod("init", null, Type.EmptyTypes, type.Module, true);
+			ILGenerator il = init.GetILGenerator();
+			il.Emit(OpCodes.Call, type.TypeInitializer);
+			il.Emit(OpCodes.Ret);
+			init.Invoke(null, null);
 		}
 		Program.Boot(new[] { "--data", Data, "--map-server", "127.0.0.1", "--lan-ip", "127.0.0.1" });
 		Frames(2);
