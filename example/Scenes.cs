@@ -251,7 +251,7 @@ namespace StuntRacing
 		{
 			GameObject go = Prefab("Car");
 			Vehicle(go, new[] { new Vector3(-0.2f, 0.15f, -0.3f), new Vector3(0.2f, 0.15f, -0.3f), new Vector3(-0.2f, 0.15f, 0.3f), new Vector3(0.2f, 0.15f, 0.3f) });
-			Box(Child(go, "CollisionBox", new Vector3(0, 0.25f, 0)), new Vector3(0.4f, 0.15f, 0.8f));
+			Box(Child(go, "CollisionBox", new Vector3(0, 0.2f, 0)), new Vector3(0.4f, 0.15f, 0.8f));
 			return Engine.MakePrefab(go);
 		}
 
@@ -263,7 +263,7 @@ namespace StuntRacing
 			bike.FakeWheelCast = 0.3f;
 			bike.MaxLean = 0.035f;
 			bike.LeanSpeed = 0.1f;
-			bike.BikeCollider = Box(Child(go, "BikeCollider", new Vector3(0, 0.25f, 0)), new Vector3(0.4f, 0.15f, 0.7f));
+			bike.BikeCollider = Box(Child(go, "BikeCollider", new Vector3(0, 0.2f, 0)), new Vector3(0.4f, 0.15f, 0.7f));
 			return Engine.MakePrefab(go);
 		}
 

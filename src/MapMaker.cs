@@ -658,7 +658,6 @@ public class MapMaker : MonoBehaviour
 
 				SelectedText.text = "Selected: "+ SelectedObject.transform.name;
 				ObjectSelectionText.text = "Car";
-                SelectedObject.name = "SpawnPoint";
 				Preview = true;
 			}else if(ObjectID == 1)
 			{

@@ -1,5 +1,5 @@
 // Stand-in for the FluffyUnderware.Curvy spline asset (a paid Unity asset that no registry serves): control points
-// work for real; the generator's road mesh is a renderer's part and is not built.
+// work for real; the generator's road mesh is a renderer's part and is not built, only its collider.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -58,11 +58,32 @@ namespace FluffyUnderware.Curvy
 		}
 	}
 
-	/// <summary>The generator that builds a road's mesh from its spline; nothing is drawn here.</summary>
+	/// <summary>
+	/// The generator that builds a road's mesh from its spline; nothing is drawn here, only the mesh's collider is
+	/// built: a child "Create Mesh" with a box along each segment.
+	/// </summary>
 	public class CurvyGenerator : MonoBehaviour
 	{
 		public CurvySpline Spline;
-		public void Refresh(bool forceUpdate = false) { if (Spline) Spline.Refresh(); }
+		public void Refresh(bool forceUpdate = false)
+		{
+			if (!Spline) return;
+			Spline.Refresh();
+			Transform old = transform.Find("Create Mesh");
+			if (old) Object.DestroyImmediate(old.gameObject);
+			GameObject mesh = new GameObject("Create Mesh");
+			mesh.transform.SetParent(transform, false);
+			List<CurvySplineSegment> points = Spline.ControlPoints;
+			for (int i = 1; i < points.Count; i++)
+			{
+				Vector3 from = points[i - 1].transform.position, to = points[i].transform.position;
+				GameObject part = new GameObject("Mesh" + i.ToString("D4"));
+				part.transform.SetParent(mesh.transform, false);
+				part.transform.position = (from + to) * 0.5f;
+				if (to != from) part.transform.rotation = Quaternion.LookRotation(to - from);
+				part.AddComponent<BoxCollider>().size = new Vector3(4, 0.5f, Vector3.Distance(from, to));
+			}
+		}
 	}
 }
 

@@ -293,6 +293,12 @@ namespace UnityEngine
 			body.transform.position = center + body.velocity * dt + turn * (body.transform.position - center);
 		}
 
+		/// <summary>How fast a unit impulse along the direction at offset r changes the point's speed along it.</summary>
+		static float EffectiveMassInverse(Rigidbody body, Vector3 r, Vector3 direction)
+		{
+			return 1 / body.mass + Vector3.Dot(direction, Vector3.Cross(body.InverseInertia(Vector3.Cross(r, direction)), r));
+		}
+
 		/// <summary>Pushes a body's box corners out of another box and answers with an impulse at each contact.</summary>
 		static Collision Collide(Rigidbody body, BoxCollider other)
 		{
@@ -310,22 +316,24 @@ namespace UnityEngine
 				}
 			if (contacts.Count == 0) return null;
 			body.transform.position += push;
+			// Sequential impulses, a few passes, so that contacts on both sides of the body balance out.
 			Vector3 total = Vector3.zero, relative = Vector3.zero;
-			foreach (ContactPoint contact in contacts)
-			{
-				Vector3 r = contact.point - body.worldCenterOfMass;
-				Vector3 v = body.velocity + Vector3.Cross(body.angularVelocity, r);
-				float closing = Vector3.Dot(v, contact.normal);
-				if (closing >= 0) continue;
-				relative = v;
-				Vector3 rn = Vector3.Cross(r, contact.normal);
-				float j = -(1 + Bounce) * closing / (1 / body.mass + Vector3.Dot(contact.normal, Vector3.Cross(body.InverseInertia(rn), r)));
-				Vector3 tangent = v - contact.normal * closing;
-				Vector3 impulse = contact.normal * j - Vector3.ClampMagnitude(tangent * body.mass, Friction * j);
-				body.velocity += impulse / body.mass;
-				body.angularVelocity += body.InverseInertia(Vector3.Cross(r, impulse));
-				total += impulse;
-			}
+			for (int pass = 0; pass < 4; pass++)
+				foreach (ContactPoint contact in contacts)
+				{
+					Vector3 r = contact.point - body.worldCenterOfMass;
+					Vector3 v = body.velocity + Vector3.Cross(body.angularVelocity, r);
+					float closing = Vector3.Dot(v, contact.normal);
+					if (closing >= 0) continue;
+					if (pass == 0) relative = v;
+					float j = -(1 + Bounce) * closing / EffectiveMassInverse(body, r, contact.normal);
+					Vector3 slide = v - contact.normal * closing;
+					float friction = slide.magnitude < 1e-6f ? 0 : Mathf.Min(slide.magnitude / EffectiveMassInverse(body, r, slide.normalized), Friction * j);
+					Vector3 impulse = contact.normal * j - slide.normalized * friction;
+					body.velocity += impulse / body.mass;
+					body.angularVelocity += body.InverseInertia(Vector3.Cross(r, impulse));
+					total += impulse;
+				}
 			return new Collision { collider = other, impulse = total, contacts = contacts.ToArray(), relativeVelocity = relative };
 		}
 	}
