@@ -480,8 +480,9 @@ public class Main : MonoBehaviour
         nA = HighBack.GetComponent<Image>().color;
         nA.a = 0;
         LowBack.GetComponent<Image>().color = nA;
-        LowBack.GetComponent<Image>().color = nA;
+        LBack.GetComponent<Image>().color = nA;
         HighBack.GetComponent<Image>().color = nA;
+        HBack.GetComponent<Image>().color = nA;
         nA.a = 127;
         if (Graphic == 0)
         {

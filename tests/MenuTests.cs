@@ -52,6 +52,9 @@ public class MenuTests : GameTest
 		Press("Main.OnPause");
 		Press("Main.OnGraphics", "1");
 		Assert.Equal(LightShadows.None, Light.GetLights(LightType.Directional, 0)[0].shadows);
+		Press("Main.OnControll", "0");
+		Assert.Equal(127, Alpha("LBack"));
+		Assert.Equal(0, Alpha("HBack"));
 	}
 
 	[Fact]
