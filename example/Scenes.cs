@@ -109,8 +109,9 @@ namespace StuntRacing
 			foreach (string child in children)
 			{
 				string[] parts = child.Split(':');
-				Type type = parts.Length == 1 ? typeof(Text) : Type.GetType("UnityEngine.UI." + parts[1] + ", UnityEngine");
-				UI(parts[0], panel, !parts[0].StartsWith("HostNexter") && parts[0] != "JoyBack", type == null ? new Type[0] : new[] { type });
+				// "Name" is a text, "Name:Image" has that UI component, "Name:-" is a plain object (a button, a group).
+				Type[] types = parts.Length == 1 ? new[] { typeof(Text) } : parts[1] == "-" ? new Type[0] : new[] { Type.GetType("UnityEngine.UI." + parts[1] + ", UnityEngine") };
+				UI(parts[0], panel, !parts[0].StartsWith("HostNexter") && parts[0] != "JoyBack", types);
 			}
 			return panel;
 		}
@@ -191,8 +192,7 @@ namespace StuntRacing
 
 		static GameObject UIPrefab(string name, params Type[] components)
 		{
-			GameObject go = Engine.MakePrefab(new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()));
-			return go;
+			return Engine.MakePrefab(new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()));
 		}
 
 		static GameObject Prefab(string name, params Type[] components)
