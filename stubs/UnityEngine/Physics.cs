@@ -136,9 +136,15 @@ namespace UnityEngine
 			return box == null ? Vector3.zero : transform.InverseTransformPoint(box.transform.TransformPoint(box.center));
 		}
 
-		internal IEnumerable<BoxCollider> Boxes()
+		/// <summary>The solid boxes attached to this body: they sit in its own hierarchy.</summary>
+		internal IEnumerable<BoxCollider> Boxes() { return Boxes(transform); }
+
+		IEnumerable<BoxCollider> Boxes(Transform t)
 		{
-			return Physics.Colliders().OfType<BoxCollider>().Where(c => !c.isTrigger && c.attachedRigidbody == this);
+			foreach (BoxCollider c in t.GetComponents<BoxCollider>())
+				if (c.Live && !c.isTrigger && c.attachedRigidbody == this) yield return c;
+			foreach (Transform child in t)
+				foreach (BoxCollider c in Boxes(child)) yield return c;
 		}
 
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
