@@ -44,6 +44,8 @@ public class NetworkManager : MonoBehaviour {
 
 	TcpListener Listener;
 	List<Connection> Pending = new List<Connection>();
+	// Every client the host accepted: Main may empty mConnections before StopHosting.
+	List<Connection> Accepted = new List<Connection>();
 	Connection Server;
 	int MyIndex;
 	List<KeyValuePair<string, int>> Results = new List<KeyValuePair<string, int>>();
@@ -155,10 +157,9 @@ public class NetworkManager : MonoBehaviour {
 			return;
 		Listener.Stop();
 		Listener = null;
-		foreach (Connection c in Pending)
+		foreach (Connection c in Accepted)
 			Close(c);
-		foreach (Connection c in mConnections)
-			Close(c);
+		Accepted.Clear();
 		Pending.Clear();
 		Room(false, false);
 	}
@@ -234,6 +235,7 @@ public class NetworkManager : MonoBehaviour {
 			Connection c = new Connection { Client = Listener.AcceptTcpClient() };
 			c.Client.NoDelay = true;
 			Pending.Add(c);
+			Accepted.Add(c);
 		}
 		if (Server != null)
 			Receive(Server);

@@ -163,6 +163,26 @@ public class LanTests : GameTest
 	}
 
 	[Fact]
+	public void WhenTheHostQuitsMidRaceTheClientGoesBackToTheMenu()
+	{
+		Me("Bob");
+		StartOther("Alice");
+		Tell("press Main.OnHostGame");
+		Assert.True(OtherSees("hostIP: # HOST: 1", 20));
+		Press("Main.OnJoinGame");
+		Assert.True(Until(() => TextOf("WifiPList").EndsWith("Alice\nBob"), 10));
+		Tell("press Main.OnHostStart");
+		Assert.True(Until(() => Named("VoteWindow").activeSelf, 5));
+		Press("Main.SelectMode", "0");
+		Assert.True(OtherSees("--- screen: SingleWindow", 8));
+		Tell("press Main.OnLoadLevel 1");
+		Assert.True(Until(() => SceneManager.GetActiveScene().buildIndex == 1 && Named("CarInterface").activeSelf, 15));
+		Tell("press Main.OnPause", "press Main.OnQuit");
+		Assert.True(Until(() => Named("MainMenu").activeSelf && !NetworkManager.Networking, 5));
+		Assert.False(Named("CarInterface").activeSelf);
+	}
+
+	[Fact]
 	public void InDerpyThePlayerWhoFallsFirstLoses()
 	{
 		Me("Alice");
