@@ -21,6 +21,7 @@ namespace StuntRacing
 			{
 				case "press": Press(words[1], words.Skip(2).ToArray()); break;
 				case "type": Find(words[1]).GetComponent<InputField>().text = rest.Substring(words[1].Length).Trim(); break;
+				case "slide": Find(words[1]).GetComponent<Slider>().value = Number(words[2]); break;
 				case "axis": Input.SetAxis(words[1], Number(words[2])); break;
 				case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
 				case "tilt": Input.acceleration = new Vector3(Number(words[1]), Number(words[2]), Number(words[3])); break;

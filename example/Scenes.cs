@@ -130,7 +130,8 @@ namespace StuntRacing
 			Panel("WifiReady", false, "WifiPList", "hostIP", "HostNexter2:-");
 			Panel("VoteWindow", false, "VoteAll", "VoteRace", "VoteDerp");
 			Panel("MultiplayerRoom", false);
-			Panel("Background", false);
+			Panel("Background", false).gameObject.AddComponent<Image>();
+			named["Background"].AddComponent<FullScreenImage>();
 			Panel("Loading", false, "LoadingText");
 			Text("Connecting", canvas, false);
 			Panel("Resetter", false);

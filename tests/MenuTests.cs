@@ -58,19 +58,20 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
-	public void ANewNameIsSavedAndShownButEnterNameIsIgnored()
+	public void ANewNameOfLettersAndDigitsIsSavedAndShownButEnterNameIsIgnored()
 	{
 		Start();
 		string first = TextOf("pName1");
-		Press("Main.OnNamePress");
-		Assert.True(Named("InputMenu").activeSelf);
 		InputField field = Named("NameField").GetComponent<InputField>();
 		field.text = "Enter Name";
+		Press("Main.OnNamePress");
+		Assert.True(Named("InputMenu").activeSelf);
 		Press("Main.OnNameChange");
 		Assert.Equal(first, TextOf("pName1"));
 		Assert.Equal(first, PlayerPrefs.GetString("PlayerName"));
 
-		field.text = "Racer7";
+		// Only letters and digits: '^' splits the LAN messages.
+		field.text = "Racer^7!";
 		Press("Main.OnNameChange");
 		Assert.Equal("Racer7", TextOf("pName1"));
 		Assert.Equal("Racer7", TextOf("pName2"));

@@ -2,6 +2,7 @@
 // keep their state; a RectTransform's position is in screen pixels, as on a screen-space canvas.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -67,6 +68,9 @@ namespace UnityEngine.UI
 			set
 			{
 				this.value = value ?? "";
+				// Only Alphanumeric is set by the game: letters and digits, as Unity's validation keeps.
+				if (characterValidation == CharacterValidation.Alphanumeric)
+					this.value = string.Concat(this.value.Where(char.IsAsciiLetterOrDigit));
 				if (textComponent) textComponent.text = this.value;
 			}
 		}
