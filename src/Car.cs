@@ -305,7 +305,7 @@ public class Car : MonoBehaviour {
 				WheelSkids[i] = -1;
 			}
 		}
-		hackDrifted = true;
+		hackDrifted = false;
 		// Lean only changes while both wheels touch the ground.
 		if(mHits == 2 )
 		{

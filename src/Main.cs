@@ -127,7 +127,8 @@ public class Main : MonoBehaviour
 
     public void OnIpChanged()
     {
-        int Temp = int.Parse(IPField.text);
+        int Temp;
+        int.TryParse(IPField.text, out Temp);
 
         if (Temp > 255)
         {
@@ -458,7 +459,7 @@ public class Main : MonoBehaviour
         BBack.GetComponent<Image>().color = nA;
         JBack.GetComponent<Image>().color = nA;
         TBack.GetComponent<Image>().color = nA;
-        nA.a = 127;
+        nA.a = 0.5f;
 
 
         if (ControlType == 0)
@@ -483,7 +484,7 @@ public class Main : MonoBehaviour
         LBack.GetComponent<Image>().color = nA;
         HighBack.GetComponent<Image>().color = nA;
         HBack.GetComponent<Image>().color = nA;
-        nA.a = 127;
+        nA.a = 0.5f;
         if (Graphic == 0)
         {
             HighBack.GetComponent<Image>().color = nA;
@@ -507,7 +508,7 @@ public class Main : MonoBehaviour
         ButtonBack.GetComponent<Image>().color = nA;
         JoyStickBack.GetComponent<Image>().color = nA;
         TiltBack.GetComponent<Image>().color = nA;
-        nA.a = 127;
+        nA.a = 0.5f;
         if (Type == 0)
         {
             ButtonBack.GetComponent<Image>().color = nA;
@@ -546,7 +547,7 @@ public class Main : MonoBehaviour
         HighBack.GetComponent<Image>().color = nA;
         LowBack2.GetComponent<Image>().color = nA;
         HighBack2.GetComponent<Image>().color = nA;
-        nA.a = 127;
+        nA.a = 0.5f;
         if (Type == 0)
         {
             HighBack.GetComponent<Image>().color = nA;
@@ -646,7 +647,7 @@ public class Main : MonoBehaviour
             }
             else if (ControlType == 1)
             {
-                mCar.InputAxis.x = mCar.LerpedInputAxis.x = JoyStick.InputAxis.x * Mathf.Clamp(Sens, 0.1f, 1f) * Mathf.Clamp(Sens, 0.1f, 1f);
+                mCar.InputAxis.x = mCar.LerpedInputAxis.x = JoyStick.InputAxis.x * Mathf.Clamp(Sens, 0.1f, 1f);
                 mCar.TorqueAxis = JoyStick.InputAxis;
             }
             else

@@ -196,7 +196,7 @@ public class MapEditor : MonoBehaviour {
     }
 
     public IEnumerator LoadMapsFromServer() {
-        TcpClient client = new TcpClient(ServerAddress, 8456);
+        using TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_List_New";
@@ -216,14 +216,14 @@ public class MapEditor : MonoBehaviour {
         stream.Flush();
 
         byte[] rcvLenBytes = new byte[4];
-        stream.Read(rcvLenBytes, 0, rcvLenBytes.Length);
+        ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         int rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         byte[] rcvBytes = ReadBlock(stream, rcvLen);
         string Data = Encoding.ASCII.GetString(rcvBytes);
         int AI = int.Parse(Data);
 
         rcvLenBytes = new byte[4];
-        stream.Read(rcvLenBytes, 0, rcvLenBytes.Length);
+        ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         rcvBytes = ReadBlock(stream, rcvLen);
 
@@ -263,7 +263,7 @@ public class MapEditor : MonoBehaviour {
             mapImages[i].gameObject.SetActive(true);
 
             byte[] thumbLenBytes = new byte[4];
-            stream.Read(thumbLenBytes, 0, thumbLenBytes.Length);
+            ReadBlock(stream, 4).CopyTo(thumbLenBytes, 0);
             int thumbLen = BitConverter.ToInt32(thumbLenBytes, 0);
 
             if (thumbLen < 0) break;
@@ -288,6 +288,8 @@ public class MapEditor : MonoBehaviour {
                     break;
                 }
             }
+            // Given up mid-picture: the rest of the stream is out of step, so read no further thumbnails.
+            if (read < thumbLen) break;
             byte[] Thumb = thumbData.ToArray();
             try {
                 Texture2D tex = new Texture2D(2, 2);
@@ -297,7 +299,7 @@ public class MapEditor : MonoBehaviour {
                 mapImages[i].sprite = thisSprite;
             }
             catch {
-
+                mapImages[i].sprite = null;
             }
         }
 
@@ -342,7 +344,7 @@ public class MapEditor : MonoBehaviour {
             return;
         }
 
-        TcpClient client = new TcpClient(ServerAddress, 8456);
+        using TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_Download";
@@ -362,7 +364,7 @@ public class MapEditor : MonoBehaviour {
         stream.Flush();
 
         byte[] rcvLenBytes = new byte[4];
-        stream.Read(rcvLenBytes, 0, rcvLenBytes.Length);
+        ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         int rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         byte[] rcvBytes = ReadBlock(stream, rcvLen);
 
@@ -393,7 +395,7 @@ public class MapEditor : MonoBehaviour {
 
         VotedBefore = true;
 
-        TcpClient client = new TcpClient(ServerAddress, 8456);
+        using TcpClient client = new TcpClient(ServerAddress, 8456);
         NetworkStream stream = client.GetStream();
 
         string message = "Map_List_Vote";

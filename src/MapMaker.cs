@@ -136,46 +136,57 @@ public class MapMaker : MonoBehaviour
         ShareImage = Thumbnail.sprite.texture;
         byte[] thumbData = Thumbnail.sprite.texture.EncodeToJPG();
 
-        TcpClient client = new TcpClient(MapEditor.ServerAddress, 8456);
-        NetworkStream stream = client.GetStream ();
+        TcpClient client = null;
+        string[] responseData;
+        try
+        {
+            client = new TcpClient(MapEditor.ServerAddress, 8456);
+            NetworkStream stream = client.GetStream ();
 
-        string requestType = "Map_Upload";
-        Byte[] sendRequestType = Encoding.ASCII.GetBytes(requestType);
-        int requestTypeLen = Encoding.ASCII.GetByteCount(requestType);
-        Byte[] requestTypeLenBytes = BitConverter.GetBytes(requestTypeLen);
+            string requestType = "Map_Upload";
+            Byte[] sendRequestType = Encoding.ASCII.GetBytes(requestType);
+            int requestTypeLen = Encoding.ASCII.GetByteCount(requestType);
+            Byte[] requestTypeLenBytes = BitConverter.GetBytes(requestTypeLen);
 
-        stream.Write(requestTypeLenBytes,0,requestTypeLenBytes.Length);
-        stream.Write(sendRequestType,0,sendRequestType.Length);
+            stream.Write(requestTypeLenBytes,0,requestTypeLenBytes.Length);
+            stream.Write(sendRequestType,0,sendRequestType.Length);
 
-        // get response
-        byte[] responseLenBytes = new byte[4];
-        stream.Read(responseLenBytes, 0, responseLenBytes.Length);
-        int responseLen = BitConverter.ToInt32(responseLenBytes, 0);
+            // get response
+            byte[] responseLenBytes = new byte[4];
+            ReadBytes(stream, 4).CopyTo(responseLenBytes, 0);
+            int responseLen = BitConverter.ToInt32(responseLenBytes, 0);
 
-        byte[] responseBytes = ReadBytes(stream, responseLen);
+            byte[] responseBytes = ReadBytes(stream, responseLen);
 
-        string[] responseData = Encoding.ASCII.GetString (responseBytes).Split('^');
+            responseData = Encoding.ASCII.GetString (responseBytes).Split('^');
 
-        // send map
-        string mName = MapEditor.MapName;
-        string pName = Main.PlayerName;
-        string mData = MapEditor.MapData;
-        string messageContent = mName + "^" + pName + "^" + mData;
-        Byte[] sendData =  Encoding.ASCII.GetBytes(messageContent);
+            // send map
+            string mName = MapEditor.MapName;
+            string pName = Main.PlayerName;
+            string mData = MapEditor.MapData;
+            string messageContent = mName + "^" + pName + "^" + mData;
+            Byte[] sendData =  Encoding.ASCII.GetBytes(messageContent);
 
-        int totalLen = Encoding.ASCII.GetByteCount(messageContent);
+            int totalLen = Encoding.ASCII.GetByteCount(messageContent);
 
-        // send Total length
-        Byte[] sendTotalLen = BitConverter.GetBytes(totalLen);
+            // send Total length
+            Byte[] sendTotalLen = BitConverter.GetBytes(totalLen);
 
-        stream.Write(sendTotalLen,0,sendTotalLen.Length);
-        stream.Write(sendData, 0, sendData.Length);
+            stream.Write(sendTotalLen,0,sendTotalLen.Length);
+            stream.Write(sendData, 0, sendData.Length);
 
-        // send thumbnail
-        stream.Write(thumbData, 0, thumbData.Length);
+            // send thumbnail
+            stream.Write(thumbData, 0, thumbData.Length);
 
-        stream.Close ();
-        client.Close ();
+            stream.Close ();
+            client.Close ();
+        }
+        catch (Exception)
+        {
+            // Unreachable server, or a failed read or write: close the socket and show the failure
+            if (client != null) client.Close ();
+            responseData = new string[] { "Failed" };
+        }
 
         if (responseData[0].Equals("Success"))
         {
@@ -649,7 +660,7 @@ public class MapMaker : MonoBehaviour
 				SelectedObject = new GameObject();
 				SelectedObject.name = "SpawnPoint_" + GameObject.Find("SpawnHolder").transform.childCount;
 				SpawnPoint SP = SelectedObject.AddComponent<SpawnPoint>();
-				SP.CarID = 0;
+				SP.CarID = CarID = 0;
 				SelectedObject.transform.position = transform.position + transform.forward * 2.5f;
 				SelectedObject.transform.parent = GameObject.Find("SpawnHolder").transform;
 
@@ -1119,6 +1130,7 @@ public class MapMaker : MonoBehaviour
 		SelectedObject.name = "SpawnPoint_" + GameObject.Find("SpawnHolder").transform.childCount;
 		SelectedObject.transform.position = transform.position + transform.forward * 2.5f;
 		SelectedObject.transform.parent = GameObject.Find("SpawnHolder").transform;
+        CarID = 0;
         AddFakeCarToSpawn();
         SpawnPoint SP = SelectedObject.AddComponent<SpawnPoint>();
         SP.FakeCar = SP.transform.GetChild(0);
@@ -1450,9 +1462,8 @@ public class MapMaker : MonoBehaviour
             foreach(Transform child in CheckPointHolder)
                 HasFinish = child.name.Split('_')[0].Equals("Finish") ? true : HasFinish;
 
-            // Allow upload
-            if (HasFinish)
-                UploadButton.gameObject.SetActive(true);
+            // Allow upload only with a finish
+            UploadButton.gameObject.SetActive(HasFinish);
         }
 
         // Show the thumbnail
@@ -1768,7 +1779,7 @@ public class MapMaker : MonoBehaviour
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), shareLink);
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), ShareSubject);
 
-            intentObject.Call<AndroidJavaObject>("setType", "image/png");
+            intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
 
             AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");

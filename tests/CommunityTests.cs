@@ -51,6 +51,12 @@ public class CommunityTests : GameTest
 		Assert.False(Active("MapUploadingInterface") || Active("MapUploadedInterface"));
 
 		BuildSmallMap();
+		// Nothing listens at 127.0.0.2: the upload fails and says so.
+		MapEditor.ServerAddress = "127.0.0.2";
+		Do("MapMaker.OnSave", "MapMaker.OnUploadFinal");
+		Assert.True(Active("UploadFailed") && !Active("MapUploadingInterface"));
+		MapEditor.ServerAddress = "127.0.0.1";
+		Do("MapMaker.OnUploadFailedBack");
 		for (int i = 0; i < 10; i++)
 		{
 			Do("MapMaker.OnUploadCancel", "MapMaker.OnSave");

@@ -151,7 +151,10 @@ public class EditorTests : GameTest
 		// The spawn, the checkpoint and the finish dragged down or up to the ground.
 		Do("MapMaker.OnCheckPoint", "MapMaker.OnObjectPlaced", "MapMaker.OnObjectSelection " + (bike ? 1 : 0), "MapMaker.OnObjectPlaced");
 		Finger(640, 360, TouchPhase.Moved, 0, -64.7f);
-		Do("MapMaker.OnObjectReleased", "MapMaker.OnCheckPoint", "MapMaker.OnObjectSelection 1", "MapMaker.OnObjectPlaced");
+		Do("MapMaker.OnObjectReleased", "MapMaker.OnCheckPoint");
+		// A new spawn shows its own car, not the one chosen for the last spawn.
+		Assert.False(Maker.SelectedObject.GetComponentInChildren<Car>().isBike);
+		Do("MapMaker.OnObjectSelection 1", "MapMaker.OnObjectPlaced");
 		Finger(640, 360, TouchPhase.Moved, 0, -29);
 		Do("MapMaker.OnObjectReleased", "MapMaker.OnCheckPoint", "MapMaker.OnObjectSelection -1", "MapMaker.OnObjectPlaced");
 		Finger(640, 360, TouchPhase.Moved, 0, 51);

@@ -33,9 +33,9 @@ public class MenuTests : GameTest
 
 		Start();
 		Press("Main.OnRateDecline");
-		Assert.Equal(127, Alpha("TiltBack"));
+		Assert.Equal(0.5f, Alpha("TiltBack"));
 		Assert.Equal(0, Alpha("ButtonBack"));
-		Assert.Equal(127, Alpha("HighBack"));
+		Assert.Equal(0.5f, Alpha("HighBack"));
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
 		Assert.Equal(0.5f, Named("Slider1").GetComponent<Slider>().value);
 		Assert.Equal(0.5f, Named("Slider2").GetComponent<Slider>().value);
@@ -53,7 +53,7 @@ public class MenuTests : GameTest
 		Press("Main.OnGraphics", "1");
 		Assert.Equal(LightShadows.None, Light.GetLights(LightType.Directional, 0)[0].shadows);
 		Press("Main.OnControll", "0");
-		Assert.Equal(127, Alpha("LBack"));
+		Assert.Equal(0.5f, Alpha("LBack"));
 		Assert.Equal(0, Alpha("HBack"));
 	}
 
