@@ -136,11 +136,10 @@ public class MapMaker : MonoBehaviour
         ShareImage = Thumbnail.sprite.texture;
         byte[] thumbData = Thumbnail.sprite.texture.EncodeToJPG();
 
-        TcpClient client = null;
         string[] responseData;
         try
         {
-            client = new TcpClient(MapEditor.ServerAddress, 8456);
+            using TcpClient client = new TcpClient(MapEditor.ServerAddress, 8456);
             NetworkStream stream = client.GetStream ();
 
             string requestType = "Map_Upload";
@@ -183,8 +182,7 @@ public class MapMaker : MonoBehaviour
         }
         catch (Exception)
         {
-            // Unreachable server, or a failed read or write: close the socket and show the failure
-            if (client != null) client.Close ();
+            // Unreachable server, or a failed read or write ('using' has closed the socket): show the failure
             responseData = new string[] { "Failed" };
         }
 
