@@ -20,7 +20,7 @@ namespace StuntRacing
 		/// <summary>Registers the levels and builds the boot scene; the first frame runs Main.Start.</summary>
 		public static void Boot()
 		{
-			for (int i = 1; i <= 26; i++)
+			for (int i = 1; i <= LevelManager.MainMenu; i++)
 			{
 				int index = i;
 				Engine.RegisterScene(i, SceneName(i), () => Level(index));
@@ -75,9 +75,9 @@ namespace StuntRacing
 
 		public static string SceneName(int index)
 		{
-			if (index <= 22) return "Track " + index;
-			if (index <= 24) return "Derpy " + (index - 22);
-			return index == 25 ? "Editor" : "Menu";
+			if (index <= LevelManager.RaceCount) return "Track " + index;
+			if (index <= LevelManager.RaceCount + LevelManager.DerpyCount) return "Derpy " + (index - LevelManager.RaceCount);
+			return index == LevelManager.EmptyLevel ? "Editor" : "Menu";
 		}
 
 		// ---- the boot scene's user interface
@@ -341,14 +341,14 @@ namespace StuntRacing
 		static void Level(int index)
 		{
 			new GameObject("Directional Light").AddComponent<Light>().shadows = LightShadows.Soft;
-			if (index == 26) return;
+			if (index == LevelManager.MainMenu) return;
 			GameObject ground = new GameObject("Ground");
 			ground.transform.position = new Vector3(0, 0, 40);
 			Box(ground, new Vector3(30, 1, 100));
 			new GameObject("Skidmaker").AddComponent<Skidmarks>();
 			SpawnHolder spawns = Holder("SpawnHolder").AddComponent<SpawnHolder>();
 			CheckPointManager checkPoints = Holder("CheckPointHolder").AddComponent<CheckPointManager>();
-			if (index == 25)
+			if (index == LevelManager.EmptyLevel)
 			{
 				new GameObject("World");
 				GameObject start = new GameObject("CameraStart");

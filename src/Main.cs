@@ -242,7 +242,7 @@ public class Main : MonoBehaviour
 
             int Level = SceneManager.GetActiveScene().buildIndex + 1;
 
-            if (Level > 22)
+            if (Level > LevelManager.RaceCount)
             {
                 BackToMainMenu(true);
             }
@@ -405,7 +405,7 @@ public class Main : MonoBehaviour
 
         });
 
-        SceneManager.LoadScene(26);
+        SceneManager.LoadScene(LevelManager.MainMenu);
 
         curIP.text = "Enter Host # to connect faster " + NetworkManager.GetSplitIP();
     }
@@ -755,7 +755,7 @@ public class Main : MonoBehaviour
 
     public void OnLoadLevel(int LevelID)
     {
-        if (LevelID > 22)
+        if (LevelID > LevelManager.RaceCount)
         {
             NetworkManager.isRacing = false;
         }
@@ -801,7 +801,7 @@ public class Main : MonoBehaviour
         EditorMenu.SetActive(false);
         CreatorMenu.SetActive(false);
         LoadingText.transform.parent.gameObject.SetActive(true);
-        SceneManager.LoadScene(25);
+        SceneManager.LoadScene(LevelManager.EmptyLevel);
     }
 
     public void OnControlChange()
@@ -1082,7 +1082,7 @@ public class Main : MonoBehaviour
 
         if (LoadMenuLevel)
         {
-            SceneManager.LoadScene(26);
+            SceneManager.LoadScene(LevelManager.MainMenu);
         }
 
         TotalDerpy = 0;
@@ -1336,7 +1336,7 @@ public class Main : MonoBehaviour
         {
             int Level = SceneManager.GetActiveScene().buildIndex + 1;
 
-            if (Level > 22)
+            if (Level > LevelManager.RaceCount)
             {
                 BackToMainMenu(true);
             }
@@ -1360,7 +1360,7 @@ public class Main : MonoBehaviour
             else
             {
                 LevelID++;
-                if (LevelID > 22)
+                if (LevelID > LevelManager.RaceCount)
                 {
                     LevelID = 1;
                 }

@@ -138,7 +138,7 @@ public class NetworkManager : MonoBehaviour {
 	{
 		StartRound();
 		Broadcast("Load^" + id, null);
-		if (id > 22)
+		if (id > LevelManager.RaceCount)
 			GetComponent<Main>().OnLoadLevel(id);
 	}
 
