@@ -189,7 +189,7 @@ public class Car : MonoBehaviour {
 					Dead = true;
 					TimeDead = Time.time;
 					mRigidbody.isKinematic = true;
-					Transform mParticle = Instantiate(mSplashParticle, new Vector3(transform.position.x, 0, transform.position.z), Quaternion.identity) as Transform;
+					Transform mParticle = Instantiate(mSplashParticle, new Vector3(transform.position.x, 0, transform.position.z), Quaternion.identity);
 					mBase.PlayOneShot(mSplash, 0.5f);
 				}else
 				{
@@ -652,7 +652,7 @@ public class Car : MonoBehaviour {
 			mBase.PlayOneShot(mCollision, Mathf.Clamp(totImpulse/15, 0, 0.8f));
 			for(int i = 0; i < col.contacts.Length; i++)
 			{
-				Transform mParticle = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity) as Transform;
+				Transform mParticle = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity);
 				mParticle.transform.forward = -transform.forward;
 			}
 		}
@@ -669,7 +669,7 @@ public class Car : MonoBehaviour {
 			mBase.PlayOneShot(mCollision, Mathf.Clamp(totImpulse/15, 0, 0.8f));
 			for(int i = 0; i < col.contacts.Length; i++)
 			{
-				Transform mParticle = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity) as Transform;
+				Transform mParticle = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity);
 				mParticle.transform.forward = -transform.forward;
 			}
 		}

@@ -1244,12 +1244,12 @@ public class MapMaker : MonoBehaviour
     /// <param name="Enable"></param>
     public void SwitchAllEffectsObjects(bool Enable)
     {
-        BetterRotate[] rotations = FindObjectsOfType(typeof(BetterRotate)) as BetterRotate[];
+        BetterRotate[] rotations = FindObjectsOfType<BetterRotate>();
         foreach (BetterRotate l in rotations)
         {
             l.enabled = Enable;
         }
-        Mover[] movers = FindObjectsOfType(typeof(Mover)) as Mover[];
+        Mover[] movers = FindObjectsOfType<Mover>();
         foreach (Mover l in movers)
         {
             l.enabled = Enable;
@@ -1674,12 +1674,12 @@ public class MapMaker : MonoBehaviour
 
     public void DisableAllEffects()
     {
-        Mover[] movers = FindObjectsOfType(typeof(Mover)) as Mover[];
+        Mover[] movers = FindObjectsOfType<Mover>();
         foreach (Mover l in movers)
         {
             l.enabled = false;
         }
-        BetterRotate[] rotations = FindObjectsOfType(typeof(BetterRotate)) as BetterRotate[];
+        BetterRotate[] rotations = FindObjectsOfType<BetterRotate>();
         foreach (BetterRotate l in rotations)
         {
             l.enabled = false;
@@ -1706,12 +1706,12 @@ public class MapMaker : MonoBehaviour
 
     public void EnableAllEffects()
     {
-        Mover[] movers = FindObjectsOfType(typeof(Mover)) as Mover[];
+        Mover[] movers = FindObjectsOfType<Mover>();
         foreach (Mover l in movers)
         {
             l.enabled = true;
         }
-        BetterRotate[] rotations = FindObjectsOfType(typeof(BetterRotate)) as BetterRotate[];
+        BetterRotate[] rotations = FindObjectsOfType<BetterRotate>();
         foreach (BetterRotate l in rotations)
         {
             l.enabled = true;
