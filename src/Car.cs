@@ -189,7 +189,7 @@ public class Car : MonoBehaviour {
 					Dead = true;
 					TimeDead = Time.time;
 					mRigidbody.isKinematic = true;
-					Transform mParticle = Instantiate(mSplashParticle, new Vector3(transform.position.x, 0, transform.position.z), Quaternion.identity);
+					Instantiate(mSplashParticle, new Vector3(transform.position.x, 0, transform.position.z), Quaternion.identity);
 					mBase.PlayOneShot(mSplash, 0.5f);
 				}else
 				{
@@ -285,15 +285,13 @@ public class Car : MonoBehaviour {
 				{
 
 					float mSkidLerp = Mathf.Clamp01(absVelX/SkidMaxIn);
-					float mPitch = Mathf.Lerp(0.6f, 1	, mSkidLerp);
 					Skidding = true;
-					mDrift.pitch = mPitch;
+					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
 
-					Vector3 mHitPoint = mHit.point;
 					// The returned skid index is fed back on the next step to continue the same
 					// mark. -1 means this wheel has no running mark.
-					WheelSkids[i] = Skid.AddSkidMark(mHitPoint, mHit.normal, mSkidLerp, WheelSkids[i]);
+					WheelSkids[i] = Skid.AddSkidMark(mHit.point, mHit.normal, mSkidLerp, WheelSkids[i]);
 				}else{
 					if(!hackDrifted)
 						WheelSkids[i] = -1;
@@ -322,8 +320,7 @@ public class Car : MonoBehaviour {
 			mRigidbody.drag = 0;
 			mRigidbody.angularDrag = 0.05f;
 			mRigidbody.centerOfMass = transform.InverseTransformPoint(BikeCollider.bounds.center);
-			Quaternion rote = Quaternion.LookRotation(transform.forward, Vector3.up);
-			transform.rotation = Quaternion.Slerp(transform.rotation, rote, 10*Time.deltaTime);
+			transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(transform.forward, Vector3.up), 10*Time.deltaTime);
 		}else
 		{
 			carStatusInt = 1;
@@ -345,9 +342,8 @@ public class Car : MonoBehaviour {
 			}
 		}
 		mAv.Normalize();
-		Vector3 TCup = new Vector3();
 		// Drive direction along the ground. With no wheel hits, mAv is zero and so is this vector.
-		TCup = Vector3.Cross(transform.right, mAv).normalized;
+		Vector3 TCup = Vector3.Cross(transform.right, mAv).normalized;
 		if(WheelStatus[0])
 		{
 			// Thrust ramps from Acceleration to MaxAcceleration as speed nears
@@ -372,8 +368,7 @@ public class Car : MonoBehaviour {
 				{
 					float mSkidLerp = Mathf.Clamp01(absAcc/SkidMaxIn*180);
 					Debug.Log(mSkidLerp);
-					float mPitch = Mathf.Lerp(0.6f, 1	, mSkidLerp);
-					mDrift.pitch = mPitch;
+					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
 
 					if(!Skidding)
@@ -416,14 +411,10 @@ public class Car : MonoBehaviour {
 		}
 		if(WheelStatus[0])
 		{
-			Vector3 TPdown = Vector3.Cross(TCup, mAv).normalized;
-			float TbakDot = Vector3.Dot(mRigidbody.velocity,TPdown);
-			Vector3 TPLin = mRigidbody.velocity * TbakDot;
 			mRigidbody.velocity-= transform.right*CarVelocity.x*SlipLerp;
 		}
 		if(WheelStatus[1])
 		{
-			TCup = mAv;
 			curSpeed = Mathf.Clamp(curSpeed, 0, MaxVelocity);
 			float TbakDot = Vector3.Dot(mRigidbody.velocity,transform.forward);
 			if(TbakDot > 0)
@@ -496,13 +487,11 @@ public class Car : MonoBehaviour {
 				{
 
 					float mSkidLerp = Mathf.Clamp01(absVelX/SkidMaxIn);
-					float mPitch = Mathf.Lerp(0.6f, 1	, mSkidLerp);
 					Skidding = true;
-					mDrift.pitch = mPitch;
+					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
 
-					Vector3 mHitPoint = mHit.point;
-					WheelSkids[i] = Skid.AddSkidMark(mHitPoint, mHit.normal, mSkidLerp, WheelSkids[i]);
+					WheelSkids[i] = Skid.AddSkidMark(mHit.point, mHit.normal, mSkidLerp, WheelSkids[i]);
 				}else{
 					if(!hackDrifted)
 						WheelSkids[i] = -1;
@@ -533,8 +522,7 @@ public class Car : MonoBehaviour {
 			mRigidbody.drag = rDrag;
 		}
 		mAv.Normalize();
-		Vector3 TCup = new Vector3();
-		TCup = Vector3.Cross(transform.right, mAv).normalized;
+		Vector3 TCup = Vector3.Cross(transform.right, mAv).normalized;
 		// The shadow shows only with all four wheels down and ground within 0.3 of a point 0.2
 		// above the car. The offset lifts it off the surface.
 		if(mHits == 4)
@@ -571,8 +559,7 @@ public class Car : MonoBehaviour {
 				{
 					
 					float mSkidLerp = Mathf.Clamp01(absAcc/SkidMaxIn*20);
-					float mPitch = Mathf.Lerp(0.6f, 1	, mSkidLerp);
-					mDrift.pitch = mPitch;
+					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
 
 					if(!Skidding)
@@ -617,22 +604,18 @@ public class Car : MonoBehaviour {
 		// Sideways velocity is damped by SlipLerp only with all four wheels on the ground.
 		if(WheelStatus[0] && WheelStatus[1] && WheelStatus[2] && WheelStatus[3])
 		{
-			Vector3 TPdown = Vector3.Cross(TCup, mAv).normalized;
-			float TbakDot = Vector3.Dot(mRigidbody.velocity,TPdown);
-			Vector3 TPLin = mRigidbody.velocity * TbakDot;
 			mRigidbody.velocity-= transform.right*CarVelocity.x*SlipLerp;
 		}
 		if(WheelStatus[2] || WheelStatus[3])
 		{
-			TCup = mAv;
 			// The clamp keeps the steering curve input within 0..1.
 			curSpeed = Mathf.Clamp(curSpeed, 0, MaxVelocity);
 			float TbakDot = Vector3.Dot(mRigidbody.velocity,transform.forward);
 			if(TbakDot > 0)
 			{
-				mRigidbody.AddTorque(cSteer.Evaluate(curSpeed/MaxVelocity) * LerpedInputAxis.x * Torque *TCup*mRigidbody.mass);
+				mRigidbody.AddTorque(cSteer.Evaluate(curSpeed/MaxVelocity) * LerpedInputAxis.x * Torque *mAv*mRigidbody.mass);
 			}else{
-				mRigidbody.AddTorque(cSteer.Evaluate(curSpeed/MaxVelocity) * -LerpedInputAxis.x * Torque *TCup*mRigidbody.mass);
+				mRigidbody.AddTorque(cSteer.Evaluate(curSpeed/MaxVelocity) * -LerpedInputAxis.x * Torque *mAv*mRigidbody.mass);
 			}
 		}
 	}

@@ -145,8 +145,7 @@ public class Main : MonoBehaviour
 
     public Transform GetCar(int ID)
     {
-        GameObject mCar = Instantiate(Cars[ID]);
-        return mCar.transform;
+        return Instantiate(Cars[ID]).transform;
     }
 
 
@@ -1170,8 +1169,7 @@ public class Main : MonoBehaviour
         string path = "";
         yield return new WaitForEndOfFrame();
 
-        Texture2D screenImage = ShareImage;
-        byte[] imageBytes = screenImage.EncodeToPNG();
+        byte[] imageBytes = ShareImage.EncodeToPNG();
 
         System.IO.Directory.CreateDirectory(Application.persistentDataPath + "/ClashMetalShare");
         path = Application.persistentDataPath + "/ClashMetalShare/Share.png";

@@ -80,25 +80,22 @@ public class MapEditor : MonoBehaviour {
             int tempI = i;
             RectTransform thisItem = Instantiate(itemPrefab);
             thisItem.SetParent(scrollParent, false);
-            RectTransform itemTransform = thisItem.GetComponent<RectTransform>();
 
-            itemTransform.anchoredPosition -= YOffset * i * Vector2.up;
+            thisItem.anchoredPosition -= YOffset * i * Vector2.up;
 
-            Button itemButton = itemTransform.GetComponent<Button>();
+            Button itemButton = thisItem.GetComponent<Button>();
             itemButton.onClick.AddListener(() => { OnMapClicked(tempI); });
 
             ii = i;
-            string MapName = PlayerPrefs.GetString("MapName" + i);
-            thisItem.GetChild(0).GetComponent<Text>().text = MapName;
+            thisItem.GetChild(0).GetComponent<Text>().text = PlayerPrefs.GetString("MapName" + i);
 
-            myMaps.Add(itemTransform);
+            myMaps.Add(thisItem);
 
         }
 
         Adder.anchoredPosition = -(YOffset * ii) * Vector2.up;
 
-        Text Title = mapTitle.GetChild(0).GetComponent<Text>();
-        Title.text = "My Maps: " + MapCount;
+        mapTitle.GetChild(0).GetComponent<Text>().text = "My Maps: " + MapCount;
 
         Load.anchoredPosition = new Vector2(Load.anchoredPosition.x, 123123f);
         Rename.anchoredPosition = new Vector2(Rename.anchoredPosition.x, 123123f);
@@ -219,8 +216,7 @@ public class MapEditor : MonoBehaviour {
         ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         int rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         byte[] rcvBytes = ReadBlock(stream, rcvLen);
-        string Data = Encoding.ASCII.GetString(rcvBytes);
-        int AI = int.Parse(Data);
+        int AI = int.Parse(Encoding.ASCII.GetString(rcvBytes));
 
         rcvLenBytes = new byte[4];
         ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
@@ -242,15 +238,11 @@ public class MapEditor : MonoBehaviour {
 
             TrackIDS[i] = curPageMark - (i);
 
-            string MapName = splitData[0];
-            mapNames[i] = MapName;
-            string MapMaker = splitData[1];
-            mapMakers[i] = MapMaker;
-            string UpVotess = (splitData[2]);
-            VoteUps[i] = int.Parse(UpVotess);
-            string DownVotess = (splitData[3]);
-            VoteDowns[i] = int.Parse(DownVotess);
-            mapTexts[i].text = MapName + " (" + (int.Parse(UpVotess) - int.Parse(DownVotess)) + ")";
+            mapNames[i] = splitData[0];
+            mapMakers[i] = splitData[1];
+            VoteUps[i] = int.Parse(splitData[2]);
+            VoteDowns[i] = int.Parse(splitData[3]);
+            mapTexts[i].text = mapNames[i] + " (" + (VoteUps[i] - VoteDowns[i]) + ")";
         }
         for (int i = 0; i < 9; i++) {
             mapImages[i].gameObject.SetActive(false);
@@ -290,13 +282,10 @@ public class MapEditor : MonoBehaviour {
             }
             // Given up mid-picture: the rest of the stream is out of step, so read no further thumbnails.
             if (read < thumbLen) break;
-            byte[] Thumb = thumbData.ToArray();
             try {
                 Texture2D tex = new Texture2D(2, 2);
-                tex.LoadImage(Thumb);
-                Sprite thisSprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, 256, 128), new Vector2(0.5f, 0.5f));
-
-                mapImages[i].sprite = thisSprite;
+                tex.LoadImage(thumbData.ToArray());
+                mapImages[i].sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, 256, 128), new Vector2(0.5f, 0.5f));
             }
             catch {
                 mapImages[i].sprite = null;
@@ -333,8 +322,7 @@ public class MapEditor : MonoBehaviour {
         if (dataByte == -1 && memio.GetBuffer().Length == 0) {
             return null;
         }
-        string s = Encoding.ASCII.GetString(memio.ToArray());
-        return s;
+        return Encoding.ASCII.GetString(memio.ToArray());
     }
 
     public void OnMapPlayDownload() {
@@ -368,8 +356,6 @@ public class MapEditor : MonoBehaviour {
         int rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         byte[] rcvBytes = ReadBlock(stream, rcvLen);
 
-        string dataF = Encoding.ASCII.GetString(rcvBytes);
-
         DownloadedMapID = TrackIDS[curMap];
         hasMap = true;
 
@@ -379,7 +365,7 @@ public class MapEditor : MonoBehaviour {
         Download.text = "Play";
 
         OnAddNewMapClicked();
-        MapData = dataF;
+        MapData = Encoding.ASCII.GetString(rcvBytes);
         MapName = mapNames[curMap];
         TargetMap = (PlayerPrefs.GetInt("MapCount", 0) - 1);
         PlayerPrefs.SetString("MapData" + TargetMap, MapData);

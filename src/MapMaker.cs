@@ -160,10 +160,7 @@ public class MapMaker : MonoBehaviour
             responseData = Encoding.ASCII.GetString (responseBytes).Split('^');
 
             // send map
-            string mName = MapEditor.MapName;
-            string pName = Main.PlayerName;
-            string mData = MapEditor.MapData;
-            string messageContent = mName + "^" + pName + "^" + mData;
+            string messageContent = MapEditor.MapName + "^" + Main.PlayerName + "^" + MapEditor.MapData;
             Byte[] sendData =  Encoding.ASCII.GetBytes(messageContent);
 
             int totalLen = Encoding.ASCII.GetByteCount(messageContent);
@@ -227,8 +224,7 @@ public class MapMaker : MonoBehaviour
             stm.WriteByte((byte)next_char);
         }
         if (next_char == -1 && stm.Length == 0) { return null; }
-        string output = Encoding.UTF8.GetString(stm.ToArray());
-        return output;
+        return Encoding.UTF8.GetString(stm.ToArray());
     }
 
     public Texture2D ShareImage;
@@ -1753,8 +1749,7 @@ public class MapMaker : MonoBehaviour
 
         yield return new WaitForEndOfFrame();
 
-        Texture2D screenImage = ShareImage;
-        byte[] imageBytes = screenImage.EncodeToJPG();
+        byte[] imageBytes = ShareImage.EncodeToJPG();
         //Write the returned byte array to a file in the project folder
         Directory.CreateDirectory(Application.persistentDataPath + "/ClashMetalShare");
         destination = Application.persistentDataPath + "/ClashMetalShare/Share.jpg";
