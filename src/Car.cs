@@ -206,39 +206,39 @@ public class Car : MonoBehaviour {
 		{
 			for(int i = 0; i < Wheels.Length; i++)
 			{
-				Vector3 RotCarBack = Wheels[i].transform.localEulerAngles;
+				Vector3 WheelAngles = Wheels[i].transform.localEulerAngles;
 				curSpeed = Vector3.Dot(transform.forward, mRigidbody.velocity);
-				RotCarBack.z = 0;
-				RotCarBack.y = 0;
+				WheelAngles.z = 0;
+				WheelAngles.y = 0;
 				if(i > 1)
-					RotCarBack.y = LerpedInputAxis.x*33;
+					WheelAngles.y = LerpedInputAxis.x*33;
 				if(i < 2 || WheelStatus[i])
 				{
 					RotX += curSpeed*MaxWheelRotation;
 					RotX = (RotX > 360) ? RotX-360 : RotX;
 					RotX = (RotX < 360) ? RotX+360 : RotX;
-					RotCarBack.x = RotX;
+					WheelAngles.x = RotX;
 				}
-				Wheels[i].transform.localEulerAngles = RotCarBack;
+				Wheels[i].transform.localEulerAngles = WheelAngles;
 			}
 			curSpeed = Mathf.Abs(curSpeed);
 		}else
 		{
 			for(int i = 0; i < 4; i++)
 			{
-				Vector3 RotCarBack = Wheels[i].transform.localEulerAngles;
-				RotCarBack.z = 0;
-				RotCarBack.y = 0;
+				Vector3 WheelAngles = Wheels[i].transform.localEulerAngles;
+				WheelAngles.z = 0;
+				WheelAngles.y = 0;
 				if(i > 1)
-					RotCarBack.y = LerpedInputAxis.x*33;
+					WheelAngles.y = LerpedInputAxis.x*33;
 				if(i < 2 || WheelStatus[i])
 				{
 					RotX += curSpeed*MaxWheelRotation;
 					RotX = (RotX > 360) ? RotX-360 : RotX;
 					RotX = (RotX < 360) ? RotX+360 : RotX;
-					RotCarBack.x = RotX;
+					WheelAngles.x = RotX;
 				}
-				Wheels[i].transform.localEulerAngles = RotCarBack;
+				Wheels[i].transform.localEulerAngles = WheelAngles;
 			}
 			curSpeed = Mathf.Abs(curSpeed);
 		}
@@ -343,13 +343,13 @@ public class Car : MonoBehaviour {
 		}
 		mAv.Normalize();
 		// Drive direction along the ground. With no wheel hits, mAv is zero and so is this vector.
-		Vector3 TCup = Vector3.Cross(transform.right, mAv).normalized;
+		Vector3 GroundForward = Vector3.Cross(transform.right, mAv).normalized;
 		if(WheelStatus[0])
 		{
 			// Thrust ramps from Acceleration to MaxAcceleration as speed nears
 			// MaxAccelerationVelocity. With defaults 1, 40 and 15, a speed of 7.5 gives 20.5,
 			// scaled by the smoothed gas.
-			Vector3 TCROSS = TCup * Mathf.Lerp(Acceleration, MaxAcceleration, Mathf.Clamp01(curSpeed/MaxAccelerationVelocity))*LerpedInputAxis.y;
+			Vector3 Thrust = GroundForward * Mathf.Lerp(Acceleration, MaxAcceleration, Mathf.Clamp01(curSpeed/MaxAccelerationVelocity))*LerpedInputAxis.y;
 			// Input is compared exactly with 1 and -1. Any other value just coasts.
 			if(InputAxis.y == 1)
 			{
@@ -359,14 +359,14 @@ public class Car : MonoBehaviour {
 					mDrift.Play();
 
 				}
-				mRigidbody.AddForce(TCROSS*mRigidbody.mass);
+				mRigidbody.AddForce(Thrust*mRigidbody.mass);
 				GasBurning = Mathf.Lerp(GasBurning, mRigidbody.velocity.magnitude, GasLerp*Time.deltaTime);
 			}else if(InputAxis.y == -1)
 			{
-				float absAcc = CarVelocity.z;
-				if(absAcc > SkidFxMin*7)
+				float forwardVel = CarVelocity.z;
+				if(forwardVel > SkidFxMin*7)
 				{
-					float mSkidLerp = Mathf.Clamp01(absAcc/SkidMaxIn*180);
+					float mSkidLerp = Mathf.Clamp01(forwardVel/SkidMaxIn*180);
 					Debug.Log(mSkidLerp);
 					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
@@ -382,7 +382,7 @@ public class Car : MonoBehaviour {
 				}else{
 					if(!Skidding)
 						WheelSkids[0] = -1;
-					mRigidbody.AddForce(TCROSS*0.2f);
+					mRigidbody.AddForce(Thrust*0.2f);
 					GasBurning = Mathf.Lerp(GasBurning, 0, GasLerp/10*Time.deltaTime);
 
 				}
@@ -416,8 +416,8 @@ public class Car : MonoBehaviour {
 		if(WheelStatus[1])
 		{
 			curSpeed = Mathf.Clamp(curSpeed, 0, MaxVelocity);
-			float TbakDot = Vector3.Dot(mRigidbody.velocity,transform.forward);
-			if(TbakDot > 0)
+			float ForwardSpeed = Vector3.Dot(mRigidbody.velocity,transform.forward);
+			if(ForwardSpeed > 0)
 			{
 				mRigidbody.AddTorque(InputAxis.x * cSteer.Evaluate(Mathf.Abs(Lean)/MaxLean) * Torque *transform.up*mRigidbody.mass);
 			}else{
@@ -522,7 +522,7 @@ public class Car : MonoBehaviour {
 			mRigidbody.drag = rDrag;
 		}
 		mAv.Normalize();
-		Vector3 TCup = Vector3.Cross(transform.right, mAv).normalized;
+		Vector3 GroundForward = Vector3.Cross(transform.right, mAv).normalized;
 		// The shadow shows only with all four wheels down and ground within 0.3 of a point 0.2
 		// above the car. The offset lifts it off the surface.
 		if(mHits == 4)
@@ -533,7 +533,7 @@ public class Car : MonoBehaviour {
 				ShadowPlane.gameObject.SetActive(true);
 				ShadowPlane.transform.position = mHit.point + mHit.normal*ShadowOffset;
 				Quaternion rot = ShadowPlane.rotation;
-				rot.SetLookRotation(TCup, mHit.normal);
+				rot.SetLookRotation(GroundForward, mHit.normal);
 				ShadowPlane.transform.rotation = rot;
 			}
 		}else
@@ -541,7 +541,7 @@ public class Car : MonoBehaviour {
 		
 		if(WheelStatus[0] || WheelStatus[1])
 		{
-			Vector3 TCROSS = TCup * Mathf.Lerp(Acceleration, MaxAcceleration, Mathf.Clamp01(curSpeed/MaxAccelerationVelocity))*LerpedInputAxis.y;
+			Vector3 Thrust = GroundForward * Mathf.Lerp(Acceleration, MaxAcceleration, Mathf.Clamp01(curSpeed/MaxAccelerationVelocity))*LerpedInputAxis.y;
 			if(InputAxis.y == 1)
 			{
 				if(!mEngine.isPlaying)
@@ -550,15 +550,15 @@ public class Car : MonoBehaviour {
 					mDrift.Play();
 					
 				}
-				mRigidbody.AddForce(TCROSS*mRigidbody.mass);
+				mRigidbody.AddForce(Thrust*mRigidbody.mass);
 				GasBurning = Mathf.Lerp(GasBurning, mRigidbody.velocity.magnitude, GasLerp*Time.deltaTime);
 			}else if(InputAxis.y == -1)
 			{
-				float absAcc = CarVelocity.z;
-				if(absAcc > SkidFxMin*7)
+				float forwardVel = CarVelocity.z;
+				if(forwardVel > SkidFxMin*7)
 				{
 					
-					float mSkidLerp = Mathf.Clamp01(absAcc/SkidMaxIn*20);
+					float mSkidLerp = Mathf.Clamp01(forwardVel/SkidMaxIn*20);
 					mDrift.pitch = Mathf.Lerp(0.6f, 1, mSkidLerp);
 					mDrift.volume = Mathf.Clamp(mSkidLerp, 0, 0.5f);
 
@@ -577,7 +577,7 @@ public class Car : MonoBehaviour {
 						WheelSkids[0] = -1;
 						WheelSkids[1] = -1;
 					}
-					mRigidbody.AddForce(TCROSS*mRigidbody.mass);
+					mRigidbody.AddForce(Thrust*mRigidbody.mass);
 				}
 			}else{
 
@@ -610,8 +610,8 @@ public class Car : MonoBehaviour {
 		{
 			// The clamp keeps the steering curve input within 0..1.
 			curSpeed = Mathf.Clamp(curSpeed, 0, MaxVelocity);
-			float TbakDot = Vector3.Dot(mRigidbody.velocity,transform.forward);
-			if(TbakDot > 0)
+			float ForwardSpeed = Vector3.Dot(mRigidbody.velocity,transform.forward);
+			if(ForwardSpeed > 0)
 			{
 				mRigidbody.AddTorque(cSteer.Evaluate(curSpeed/MaxVelocity) * LerpedInputAxis.x * Torque *mAv*mRigidbody.mass);
 			}else{

@@ -79,11 +79,11 @@ public class Follow : MonoBehaviour {
 		if (!Target)
 			return;
 		R1.transform.position=Target.position+(R1.transform.position-Target.position).normalized*MaxMaxDistance;
-		int Direction=mCar.carStatus();
+		int Status=mCar.carStatus();
 		
 		Quaternion rot=Quaternion.identity;
 		
-		if (Direction==1&&!Dragged)
+		if (Status==1&&!Dragged)
 		{
 			lastTwo=Time.time;
 			oldUp=Vector3.Lerp(oldUp,Target.up*OffsetY,Speed*Time.deltaTime);
@@ -91,20 +91,20 @@ public class Follow : MonoBehaviour {
 			R2.transform.position=R1.transform.position+oldUp;
 			rot=Quaternion.LookRotation(Target.position-R2.transform.position);
 		}
-		else if (Direction==-1&&!Dragged)
+		else if (Status==-1&&!Dragged)
 		{
 			lastTwo=Time.time;
 			oldUp=Vector3.Lerp(oldUp,Target.up*OffsetY,Speed*Time.deltaTime);
 			R2.transform.position=R1.transform.position+oldUp;
 			rot=Quaternion.LookRotation(Target.position-R2.transform.position);
 		}
-		else if(Direction==0&&!Dragged)
+		else if(Status==0&&!Dragged)
 		{
 			lastTwo=Time.time;
 			R2.transform.position=R1.transform.position+oldUp;
 			rot=Quaternion.LookRotation(Target.position-R2.transform.position);
 		}
-		else if (Direction==2&&((Time.time-lastTwo)>1.5f)&&!Dragged)
+		else if (Status==2&&((Time.time-lastTwo)>1.5f)&&!Dragged)
 		{
 			oldUp=Vector3.Lerp(oldUp,Target.up*OffsetY,Speed*Time.deltaTime);
 			R1.transform.forward=Vector3.Lerp(R1.transform.forward,Target.forward,4.5f*Time.deltaTime);

@@ -91,7 +91,7 @@ public class Main : MonoBehaviour
     public float startTime;
     public int raceTime;
     public static int ControlType;
-    int lastInt = 0;
+    int lastCount = 0;
     SpawnHolder mSpawner;
     public static float lastAds;
     public static bool lastShown;
@@ -127,20 +127,20 @@ public class Main : MonoBehaviour
 
     public void OnIpChanged()
     {
-        int Temp;
-        int.TryParse(IPField.text, out Temp);
+        int HostNumber;
+        int.TryParse(IPField.text, out HostNumber);
 
-        if (Temp > 255)
+        if (HostNumber > 255)
         {
-            Temp = 255;
+            HostNumber = 255;
         }
-        else if (Temp < 0)
+        else if (HostNumber < 0)
         {
-            Temp = 0;
+            HostNumber = 0;
         }
 
-        IPField.transform.parent.GetComponent<InputField>().text = Temp + "";
-        NetworkManager.setCustomIP(Temp);
+        IPField.transform.parent.GetComponent<InputField>().text = HostNumber + "";
+        NetworkManager.setCustomIP(HostNumber);
     }
 
     public Transform GetCar(int ID)
@@ -174,25 +174,25 @@ public class Main : MonoBehaviour
                 FinishMenu.SetActive(true);
 
                 int LastTime = PlayerPrefs.GetInt("" + SceneManager.GetActiveScene().buildIndex, 10000);
-                int Time2 = (int)(Time.time - startTime);
+                int TimeTaken = (int)(Time.time - startTime);
 
-                if (Time2 > LastTime)
+                if (TimeTaken > LastTime)
                 {
                     FinishTitle.text = "Race\n<color=#00ff00ff>" + SceneManager.GetActiveScene().name + "</color>";
-                    FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + Time2 + "</color>";
+                    FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + TimeTaken + "</color>";
                 }
                 else
                 {
                     FinishTitle.text = "New Best\n<color=#00ff00ff>" + SceneManager.GetActiveScene().name + "</color>";
                     if (LastTime != 10000)
                     {
-                        FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + Time2 + "</color>\n\nOld Time\n" + PlayerName + ": " + LastTime;
+                        FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + TimeTaken + "</color>\n\nOld Time\n" + PlayerName + ": " + LastTime;
                     }
                     else
                     {
-                        FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + Time2 + "</color>";
+                        FinishList.text = "\nTime\n" + PlayerName + ": <color=#00ff00ff>" + TimeTaken + "</color>";
                     }
-                    PlayerPrefs.SetInt("" + SceneManager.GetActiveScene().buildIndex, Time2);
+                    PlayerPrefs.SetInt("" + SceneManager.GetActiveScene().buildIndex, TimeTaken);
                 }
 
                 HostNexter.SetActive(true);
@@ -449,50 +449,50 @@ public class Main : MonoBehaviour
         QualitySettings.SetQualityLevel(Graphic);
         QualitySettings.shadowDistance = 5;
 
-        Color nA = ButtonBack.GetComponent<Image>().color;
-        nA.a = 0;
-        ButtonBack.GetComponent<Image>().color = nA;
-        JoyStickBack.GetComponent<Image>().color = nA;
-        TiltBack.GetComponent<Image>().color = nA;
+        Color BackColor = ButtonBack.GetComponent<Image>().color;
+        BackColor.a = 0;
+        ButtonBack.GetComponent<Image>().color = BackColor;
+        JoyStickBack.GetComponent<Image>().color = BackColor;
+        TiltBack.GetComponent<Image>().color = BackColor;
 
-        BBack.GetComponent<Image>().color = nA;
-        JBack.GetComponent<Image>().color = nA;
-        TBack.GetComponent<Image>().color = nA;
-        nA.a = 0.5f;
+        BBack.GetComponent<Image>().color = BackColor;
+        JBack.GetComponent<Image>().color = BackColor;
+        TBack.GetComponent<Image>().color = BackColor;
+        BackColor.a = 0.5f;
 
 
         if (ControlType == 0)
         {
-            ButtonBack.GetComponent<Image>().color = nA;
-            BBack.GetComponent<Image>().color = nA;
+            ButtonBack.GetComponent<Image>().color = BackColor;
+            BBack.GetComponent<Image>().color = BackColor;
         }
         else if (ControlType == 1)
         {
-            JoyStickBack.GetComponent<Image>().color = nA;
-            JBack.GetComponent<Image>().color = nA;
+            JoyStickBack.GetComponent<Image>().color = BackColor;
+            JBack.GetComponent<Image>().color = BackColor;
         }
         else
         {
-            TiltBack.GetComponent<Image>().color = nA;
-            TBack.GetComponent<Image>().color = nA;
+            TiltBack.GetComponent<Image>().color = BackColor;
+            TBack.GetComponent<Image>().color = BackColor;
         }
 
-        nA = HighBack.GetComponent<Image>().color;
-        nA.a = 0;
-        LowBack.GetComponent<Image>().color = nA;
-        LBack.GetComponent<Image>().color = nA;
-        HighBack.GetComponent<Image>().color = nA;
-        HBack.GetComponent<Image>().color = nA;
-        nA.a = 0.5f;
+        BackColor = HighBack.GetComponent<Image>().color;
+        BackColor.a = 0;
+        LowBack.GetComponent<Image>().color = BackColor;
+        LBack.GetComponent<Image>().color = BackColor;
+        HighBack.GetComponent<Image>().color = BackColor;
+        HBack.GetComponent<Image>().color = BackColor;
+        BackColor.a = 0.5f;
         if (Graphic == 0)
         {
-            HighBack.GetComponent<Image>().color = nA;
-            HBack.GetComponent<Image>().color = nA;
+            HighBack.GetComponent<Image>().color = BackColor;
+            HBack.GetComponent<Image>().color = BackColor;
         }
         else if (Graphic == 1)
         {
-            LowBack.GetComponent<Image>().color = nA;
-            LBack.GetComponent<Image>().color = nA;
+            LowBack.GetComponent<Image>().color = BackColor;
+            LBack.GetComponent<Image>().color = BackColor;
         }
     }
 
@@ -502,15 +502,15 @@ public class Main : MonoBehaviour
     {
         audioSource.PlayOneShot(Button);
         ControlType = Type;
-        Color nA = ButtonBack.GetComponent<Image>().color;
-        nA.a = 0;
-        ButtonBack.GetComponent<Image>().color = nA;
-        JoyStickBack.GetComponent<Image>().color = nA;
-        TiltBack.GetComponent<Image>().color = nA;
-        nA.a = 0.5f;
+        Color BackColor = ButtonBack.GetComponent<Image>().color;
+        BackColor.a = 0;
+        ButtonBack.GetComponent<Image>().color = BackColor;
+        JoyStickBack.GetComponent<Image>().color = BackColor;
+        TiltBack.GetComponent<Image>().color = BackColor;
+        BackColor.a = 0.5f;
         if (Type == 0)
         {
-            ButtonBack.GetComponent<Image>().color = nA;
+            ButtonBack.GetComponent<Image>().color = BackColor;
             PlayerPrefs.SetInt("Control", Type);
             CarLeft.SetActive(true);
             CarRight.SetActive(true);
@@ -518,7 +518,7 @@ public class Main : MonoBehaviour
         }
         else if (Type == 1)
         {
-            JoyStickBack.GetComponent<Image>().color = nA;
+            JoyStickBack.GetComponent<Image>().color = BackColor;
             PlayerPrefs.SetInt("Control", Type);
             CarLeft.SetActive(false);
             CarRight.SetActive(false);
@@ -529,7 +529,7 @@ public class Main : MonoBehaviour
             CarLeft.SetActive(false);
             CarRight.SetActive(false);
             JoyBack.SetActive(false);
-            TiltBack.GetComponent<Image>().color = nA;
+            TiltBack.GetComponent<Image>().color = BackColor;
             PlayerPrefs.SetInt("Control", Type);
         }
         LoadControls();
@@ -540,17 +540,17 @@ public class Main : MonoBehaviour
         QualitySettings.SetQualityLevel(Type);
         QualitySettings.shadowDistance = 5;
         audioSource.PlayOneShot(Button);
-        Color nA = HighBack.GetComponent<Image>().color;
-        nA.a = 0;
-        LowBack.GetComponent<Image>().color = nA;
-        HighBack.GetComponent<Image>().color = nA;
-        LowBack2.GetComponent<Image>().color = nA;
-        HighBack2.GetComponent<Image>().color = nA;
-        nA.a = 0.5f;
+        Color BackColor = HighBack.GetComponent<Image>().color;
+        BackColor.a = 0;
+        LowBack.GetComponent<Image>().color = BackColor;
+        HighBack.GetComponent<Image>().color = BackColor;
+        LowBack2.GetComponent<Image>().color = BackColor;
+        HighBack2.GetComponent<Image>().color = BackColor;
+        BackColor.a = 0.5f;
         if (Type == 0)
         {
-            HighBack.GetComponent<Image>().color = nA;
-            HighBack2.GetComponent<Image>().color = nA;
+            HighBack.GetComponent<Image>().color = BackColor;
+            HighBack2.GetComponent<Image>().color = BackColor;
             PlayerPrefs.SetInt("mQuality", Type);
             PlayerPrefs.Save();
             if (MenuState != MenuStates.Settings)
@@ -564,8 +564,8 @@ public class Main : MonoBehaviour
         }
         else if (Type == 1)
         {
-            LowBack.GetComponent<Image>().color = nA;
-            LowBack2.GetComponent<Image>().color = nA;
+            LowBack.GetComponent<Image>().color = BackColor;
+            LowBack2.GetComponent<Image>().color = BackColor;
             if (MenuState != MenuStates.Settings)
             {
                 Light Sun = Light.GetLights(LightType.Directional, 0)[0];
@@ -597,9 +597,9 @@ public class Main : MonoBehaviour
                 {
 
                     int Count = (int)(Time.time - mCountDowner);
-                    if (Count != lastInt)
+                    if (Count != lastCount)
                     {
-                        lastInt = Count;
+                        lastCount = Count;
                         audioSource.PlayOneShot(Beep, 0.7f);
                     }
                     mCar.reloadAnchor();

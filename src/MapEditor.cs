@@ -74,7 +74,7 @@ public class MapEditor : MonoBehaviour {
         myMaps.Clear();
 
         int MapCount = PlayerPrefs.GetInt("MapCount", 0);
-        int ii = 0;
+        int lastIndex = 0;
 
         for (int i = 0; i < MapCount; i++) {
             int tempI = i;
@@ -86,14 +86,14 @@ public class MapEditor : MonoBehaviour {
             Button itemButton = thisItem.GetComponent<Button>();
             itemButton.onClick.AddListener(() => { OnMapClicked(tempI); });
 
-            ii = i;
+            lastIndex = i;
             thisItem.GetChild(0).GetComponent<Text>().text = PlayerPrefs.GetString("MapName" + i);
 
             myMaps.Add(thisItem);
 
         }
 
-        Adder.anchoredPosition = -(YOffset * ii) * Vector2.up;
+        Adder.anchoredPosition = -(YOffset * lastIndex) * Vector2.up;
 
         mapTitle.GetChild(0).GetComponent<Text>().text = "My Maps: " + MapCount;
 
@@ -216,23 +216,23 @@ public class MapEditor : MonoBehaviour {
         ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         int rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         byte[] rcvBytes = ReadBlock(stream, rcvLen);
-        int AI = int.Parse(Encoding.ASCII.GetString(rcvBytes));
+        int serverMapCount = int.Parse(Encoding.ASCII.GetString(rcvBytes));
 
         rcvLenBytes = new byte[4];
         ReadBlock(stream, 4).CopyTo(rcvLenBytes, 0);
         rcvLen = BitConverter.ToInt32(rcvLenBytes, 0);
         rcvBytes = ReadBlock(stream, rcvLen);
 
-        string[] MyMapData = Encoding.ASCII.GetString(rcvBytes).Split('%');
-        curPageMark = AI - (curPage * 9);
+        string[] pageMaps = Encoding.ASCII.GetString(rcvBytes).Split('%');
+        curPageMark = serverMapCount - (curPage * 9);
 
-        int itemCount = Math.Min(MyMapData.Length, mapImages.Length);
+        int itemCount = Math.Min(pageMaps.Length, mapImages.Length);
 
         for (int i = 0; i < itemCount; i++) {
 
-            if (MyMapData[i].Equals("")) break;
+            if (pageMaps[i].Equals("")) break;
 
-            string[] splitData = MyMapData[i].Split('^');
+            string[] splitData = pageMaps[i].Split('^');
 
             mapImages[i].gameObject.SetActive(true);
 
@@ -250,7 +250,7 @@ public class MapEditor : MonoBehaviour {
 
         for (int i = 0; i < itemCount; i++) {
 
-            if (MyMapData[i].Equals("")) break;
+            if (pageMaps[i].Equals("")) break;
 
             mapImages[i].gameObject.SetActive(true);
 

@@ -56,9 +56,9 @@ public class MapMaker : MonoBehaviour
     public ToolsAxis ActiveAxis;
     public EditorStates EditorState;
 
-    private Quaternion rots;
+    private Quaternion cameraRotation;
 
-    private Vector3 pos;
+    private Vector3 cameraPosition;
 
     public int ObjectID;
     public int SpawnCarType;
@@ -584,9 +584,9 @@ public class MapMaker : MonoBehaviour
     {
         Camera.main.GetComponent<MapMaker>().MapLoad();
         EnableObjectPlacerInterface();
-        GameObject e = GameObject.Find("CameraStart");
-        Camera.main.transform.position = e.transform.position;
-        Camera.main.transform.forward = e.transform.forward;
+        GameObject cameraStart = GameObject.Find("CameraStart");
+        Camera.main.transform.position = cameraStart.transform.position;
+        Camera.main.transform.forward = cameraStart.transform.forward;
     }
 
 	public static void EnableObjectPlacerInterface()
@@ -945,9 +945,9 @@ public class MapMaker : MonoBehaviour
             if (value == -3)
                 m.Offset.z--;
         }
-        Mover m2 = SelectedObject.GetComponent<Mover>();
-        m2.enabled = true;
-        MoveXYZ.text = "Elevator X:" + m2.Offset.x + " Y:" + m2.Offset.y + " Z:" + m2.Offset.z;
+        Mover mover = SelectedObject.GetComponent<Mover>();
+        mover.enabled = true;
+        MoveXYZ.text = "Elevator X:" + mover.Offset.x + " Y:" + mover.Offset.y + " Z:" + mover.Offset.z;
     }
 
     public void OnRotateAdd(int value)
@@ -984,9 +984,9 @@ public class MapMaker : MonoBehaviour
             if (value == -3)
                 m.Torque.z--;
         }
-        BetterRotate m2 = SelectedObject.GetComponent<BetterRotate>();
-        m2.enabled = true;
-        RotateXYZ.text = "Rotate X:" + m2.Torque.x + " Y:" + m2.Torque.y + " Z:" + m2.Torque.z;
+        BetterRotate rotator = SelectedObject.GetComponent<BetterRotate>();
+        rotator.enabled = true;
+        RotateXYZ.text = "Rotate X:" + rotator.Torque.x + " Y:" + rotator.Torque.y + " Z:" + rotator.Torque.z;
     }
 
     public void OnEffectsTool()
@@ -1164,8 +1164,8 @@ public class MapMaker : MonoBehaviour
     #region Actions
     public void OnSpawn()
 	{
-		rots = transform.rotation;
-		pos = transform.position;
+		cameraRotation = transform.rotation;
+		cameraPosition = transform.position;
 
         if(GameObject.Find("SpawnHolder").transform.childCount == 0)
         {
@@ -1188,16 +1188,16 @@ public class MapMaker : MonoBehaviour
         {
             EnableAllEffects();
             SpawnHolder SH = GameObject.FindGameObjectWithTag("SpawnHolder").GetComponent<SpawnHolder>();
-			Transform C = SH.Spawn();
-            Main.mCar = C.GetComponent<Car>();
+			Transform car = SH.Spawn();
+            Main.mCar = car.GetComponent<Car>();
             // Add Controller and tags
-            C.gameObject.AddComponent<CarController>();
-            if (C.GetComponent<Car>().isBike)
-                C.GetComponent<Car>().BikeCollider.tag = "Player";
+            car.gameObject.AddComponent<CarController>();
+            if (car.GetComponent<Car>().isBike)
+                car.GetComponent<Car>().BikeCollider.tag = "Player";
             else
-                C.FindChild("CollisionBox").tag = "Player";
+                car.FindChild("CollisionBox").tag = "Player";
 
-            Camera.main.GetComponent<Follow>().Retarget(C);
+            Camera.main.GetComponent<Follow>().Retarget(car);
             Camera.main.GetComponent<Follow>().enabled = true;
             Camera.main.GetComponent<Main>().EditorSpawned();
             enabled = false;
@@ -1206,8 +1206,8 @@ public class MapMaker : MonoBehaviour
     }
     public void Paused()
     {
-        transform.position = pos;
-        transform.rotation = rots;
+        transform.position = cameraPosition;
+        transform.rotation = cameraRotation;
         enabled = true;
         SelectedObject = null;
         EditorState = EditorStates.SelectedObject;
@@ -1287,11 +1287,11 @@ public class MapMaker : MonoBehaviour
                     SpawnPoint SP = GO.AddComponent<SpawnPoint>();
                     SP.CarID = int.Parse(data[i + 1]);
                     
-                    Vector3 position = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
-                    Vector3 Rotations = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
+                    Vector3 spawnPosition = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
+                    Vector3 spawnRotation = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
 
-                    GO.transform.position = position;
-                    GO.transform.eulerAngles = Rotations;
+                    GO.transform.position = spawnPosition;
+                    GO.transform.eulerAngles = spawnRotation;
                     GO.transform.parent = SpawnHolder;
 
                     CarID = SP.CarID;
@@ -1301,55 +1301,55 @@ public class MapMaker : MonoBehaviour
                     break;
                 // Object
                 case ("O"):
-                    int I = int.Parse(data[i + 1]);
-                    Transform B = Instantiate(Objects[I]);
-                    B.name = "Object_" + I;
-                    B.transform.parent = WorldHolder;
+                    int objectIndex = int.Parse(data[i + 1]);
+                    Transform placedObject = Instantiate(Objects[objectIndex]);
+                    placedObject.name = "Object_" + objectIndex;
+                    placedObject.transform.parent = WorldHolder;
 
-                    Vector3 position2 = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
-                    Vector3 Rotate2 = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
-                    Vector3 Scale = new Vector3(float.Parse(data[i + 8]), float.Parse(data[i + 9]), float.Parse(data[i + 10]));
+                    Vector3 objectPosition = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
+                    Vector3 objectRotation = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
+                    Vector3 objectScale = new Vector3(float.Parse(data[i + 8]), float.Parse(data[i + 9]), float.Parse(data[i + 10]));
 
                     i = i + 3;
 
-                    B.localScale = Scale;
-                    B.position = position2;
-                    B.eulerAngles = Rotate2;
+                    placedObject.localScale = objectScale;
+                    placedObject.position = objectPosition;
+                    placedObject.eulerAngles = objectRotation;
 
-                    if(B.GetComponent<Rigidbody>())
+                    if(placedObject.GetComponent<Rigidbody>())
                     {
-                        B.GetComponent<Rigidbody>().isKinematic = true;
+                        placedObject.GetComponent<Rigidbody>().isKinematic = true;
                     }
                     i = i + 7;
                     break;
                 // Effect object
                 case ("E"):
-                    int E = int.Parse(data[i + 1]);
-                    Transform B2 = Instantiate(Objects[E]);
-                    B2.name = "Object_" + E;
-                    B2.transform.parent = WorldHolder;
+                    int effectIndex = int.Parse(data[i + 1]);
+                    Transform effectObject = Instantiate(Objects[effectIndex]);
+                    effectObject.name = "Object_" + effectIndex;
+                    effectObject.transform.parent = WorldHolder;
 
-                    Vector3 position3 = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
-                    Vector3 Rotate = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
-                    Vector3 Scale2 = new Vector3(float.Parse(data[i + 8]), float.Parse(data[i + 9]), float.Parse(data[i + 10]));
+                    Vector3 effectPosition = new Vector3(float.Parse(data[i + 2]), float.Parse(data[i + 3]), float.Parse(data[i + 4]));
+                    Vector3 effectRotation = new Vector3(float.Parse(data[i + 5]), float.Parse(data[i + 6]), float.Parse(data[i + 7]));
+                    Vector3 effectScale = new Vector3(float.Parse(data[i + 8]), float.Parse(data[i + 9]), float.Parse(data[i + 10]));
                     
                     i = i + 3;
 
                     // Set default size AND postion
-                    B2.localScale = Scale2;
-                    B2.position = position3;
-                    B2.eulerAngles = Rotate;
+                    effectObject.localScale = effectScale;
+                    effectObject.position = effectPosition;
+                    effectObject.eulerAngles = effectRotation;
 
-                    if (B2.GetComponent<Rigidbody>())
+                    if (effectObject.GetComponent<Rigidbody>())
                     {
-                        B2.GetComponent<Rigidbody>().isKinematic = true;
+                        effectObject.GetComponent<Rigidbody>().isKinematic = true;
                     }
-                    Mover MS = B2.gameObject.AddComponent<Mover>();
+                    Mover MS = effectObject.gameObject.AddComponent<Mover>();
                     MS.LerpSpeed = 0.02f;
                     MS.StayTime = 1f;
                     MS.Offset = new Vector3(float.Parse(data[i + 8]), float.Parse(data[i + 9]), float.Parse(data[i + 10]));
 
-                    BetterRotate BR = B2.gameObject.AddComponent<BetterRotate>();
+                    BetterRotate BR = effectObject.gameObject.AddComponent<BetterRotate>();
                     BR.Torque = new Vector3(float.Parse(data[i + 11]), float.Parse(data[i + 12]), float.Parse(data[i + 13]));
 
                     BR.enabled = MS.enabled = true;
@@ -1370,13 +1370,13 @@ public class MapMaker : MonoBehaviour
 
                     // Load in CP
                     string[] CPs = data[i + 6].Split('/');
-                    for (int I2 = 1; I2 < CPs.Length; I2++)
+                    for (int point = 1; point < CPs.Length; point++)
                     {
-                        string[] CP = CPs[I2].Split(':');
+                        string[] CP = CPs[point].Split(':');
 
-                        if (I2 <= 2) // 2 Default
+                        if (point <= 2) // 2 Default
                         {
-                            SelectedCPInt = I2 - 1;
+                            SelectedCPInt = point - 1;
                             GetCP();
                             SelectedCP.transform.localPosition = new Vector3(
                                 float.Parse(CP[0]), float.Parse(CP[1]), float.Parse(CP[2]));
@@ -1385,7 +1385,7 @@ public class MapMaker : MonoBehaviour
 						{
                             // Add a CP
                             AddCP();
-                            SelectedCPInt = I2 - 1;
+                            SelectedCPInt = point - 1;
                             GetCP();
                             SelectedCP.transform.localPosition = new Vector3(
                                 float.Parse(CP[0]), float.Parse(CP[1]), float.Parse(CP[2]));
@@ -1399,32 +1399,32 @@ public class MapMaker : MonoBehaviour
 					break;
 				// CheckPoint
 				case("C"):
-					Transform C2 = Instantiate(CheckPoint);
-					C2.name = "CheckPoint_" + CheckPointHolder.childCount;
-					C2.transform.parent = CheckPointHolder;
+					Transform checkPoint = Instantiate(CheckPoint);
+					checkPoint.name = "CheckPoint_" + CheckPointHolder.childCount;
+					checkPoint.transform.parent = CheckPointHolder;
 
-					Vector3 position4 = new Vector3(float.Parse (data[i + 1]), float.Parse (data[i + 2]), float.Parse (data[i + 3]));
-					Vector3 rotate4 = new Vector3(float.Parse (data[i + 4]), float.Parse (data[i + 5]), float.Parse (data[i + 6]));
+					Vector3 checkPointPosition = new Vector3(float.Parse (data[i + 1]), float.Parse (data[i + 2]), float.Parse (data[i + 3]));
+					Vector3 checkPointRotation = new Vector3(float.Parse (data[i + 4]), float.Parse (data[i + 5]), float.Parse (data[i + 6]));
 
-					C2.position = position4;
-					C2.eulerAngles = rotate4;
+					checkPoint.position = checkPointPosition;
+					checkPoint.eulerAngles = checkPointRotation;
 
                     CarID = 0;
-                    SelectedObject = C2.gameObject;
+                    SelectedObject = checkPoint.gameObject;
                     AddFakeCarToSpawn();
                     i = i + 6;
 					break;
 				// Finish
 				case("F"):
-					Transform F = Instantiate(Finish);
-					F.name = "Finish_" + SpawnHolder.childCount;
-					F.transform.parent = CheckPointHolder;
+					Transform finish = Instantiate(Finish);
+					finish.name = "Finish_" + SpawnHolder.childCount;
+					finish.transform.parent = CheckPointHolder;
 
-					Vector3 position5 = new Vector3(float.Parse (data[i + 1]), float.Parse (data[i + 2]), float.Parse (data[i + 3]));
-					Vector3 rotate5 = new Vector3(float.Parse (data[i + 4]), float.Parse (data[i + 5]), float.Parse (data[i + 6]));
+					Vector3 finishPosition = new Vector3(float.Parse (data[i + 1]), float.Parse (data[i + 2]), float.Parse (data[i + 3]));
+					Vector3 finishRotation = new Vector3(float.Parse (data[i + 4]), float.Parse (data[i + 5]), float.Parse (data[i + 6]));
 
-					F.position = position5;
-					F.eulerAngles = rotate5;
+					finish.position = finishPosition;
+					finish.eulerAngles = finishRotation;
 
 					i = i + 6;
 					break;
