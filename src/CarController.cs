@@ -13,7 +13,7 @@ public class CarController : MonoBehaviour {
 	private Vector3 Vel = new Vector3();
 	private Vector3 Pos = new Vector3();
 	private Vector3 Dir = new Vector3();
-	private Vector3 Torque = new Vector3();
+	private Vector3 AngularVelocity = new Vector3();
 	private Vector2 InputAxis = new Vector2();
 
 	private void Start()
@@ -54,9 +54,9 @@ public class CarController : MonoBehaviour {
 		Dir.y = values[7];
 		Dir.z = values[8];
 
-		Torque.x = values[9];
-		Torque.y = values[10];
-		Torque.z = values[11];
+		AngularVelocity.x = values[9];
+		AngularVelocity.y = values[10];
+		AngularVelocity.z = values[11];
 
 		InputAxis.x = values[12];
 		InputAxis.y = values[13];
@@ -72,7 +72,7 @@ public class CarController : MonoBehaviour {
 		mRigidbody.velocity = Vel;
 		transform.position = Pos;
 		transform.eulerAngles = Dir;
-		mRigidbody.angularVelocity = Torque;
+		mRigidbody.angularVelocity = AngularVelocity;
 
 		mCar.InputAxis = InputAxis;
 	}
